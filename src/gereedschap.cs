@@ -353,7 +353,7 @@ static class Gereedschap
         Bijwerker.Klaar += () => Application.Current.Dispatcher.Invoke(() =>
         { bijwerken.Text = string.Format(Taal.T("updateKnop"), Bijwerker.KlaarVersie); bijwerken.Visible = true; });
         menu.Items.Add(bijwerken);
-        menu.Items.Add(Taal.T("updateZoek") + " (" + Bijwerker.Huidig.ToString(3) + ")", null, async (_, _) => await Bijwerker.Kijk(handmatig: true));
+        menu.Items.Add(Taal.T("updateZoek") + " (" + Bijwerker.Huidig.ToString(3) + ")", null, async (_, _) => await Bijwerker.Kijk(meld: true));
         menu.Items.Add(Taal.T("afsluiten"), null, (_, _) =>
         {
             //staat er een nieuwe klaar: die eerst installeren, anders gewoon stoppen
