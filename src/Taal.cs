@@ -13,13 +13,6 @@ namespace LeerkrachtTools
     static class Taal
     {
         /// <summary>
-        /// Code is worked out once, when the class is first used. Changing the "taal" setting later
-        /// has no effect until the program starts again. Site, in contrast, reads its setting on
-        /// every call.
-        /// </summary>
-        public static string Code { get; } = Kies();
-
-        /// <summary>
         /// De woonplaats van de site. Een eigen adres uit de instellingen gaat voor,
         /// ook lokaal ontwikkelen.
         /// </summary>
@@ -273,5 +266,13 @@ namespace LeerkrachtTools
                     ["sneltoets"] = "Ctrl+Alt+B oculta y muestra la barra",
                 },
             };
+
+        /// <summary>
+        /// Code is worked out once, when the class is first used. Changing the "taal" setting later
+        /// has no effect until the program starts again. Site, in contrast, reads its setting on
+        /// every call. It stands below Woorden because static fields are set in order, and Kies
+        /// reads Woorden.
+        /// </summary>
+        public static string Code { get; } = Kies();
     }
 }
