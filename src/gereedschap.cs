@@ -193,11 +193,10 @@ static class Gereedschap
         foreach (var l in Lagen)
         {
             if (l.Strepen.Count == 0) continue;
-            var was = l.Strepen.Clone();
-            l.Strepen.Clear();
+            // Clear reports every removed stroke to the layer, which records them through Onthoud.
             // Each layer becomes its own step, so undoing after wiping everything brings the
             // screens back one at a time.
-            Onthoud(l, erbij: new(), eraf: was);
+            l.Strepen.Clear();
         }
     }
 
