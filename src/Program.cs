@@ -33,10 +33,10 @@ namespace LeerkrachtTools
                     // meer (bijgewerkt, afgesloten), dan gaat hij alsnog zelf door.
                     if (Native.StuurNaarAnder(TimeSpan.FromSeconds(3))) { Log.Schrijf("Draait al: balk naar voren gehaald."); return; }
                     Log.Schrijf("Draait al, maar reageert niet: opnieuw starten.");
-                    // Every other process with the same name is killed, waiting up to 3 seconds
-                    // for each one.
+                    // Every other process with the same name in this session, where the mutex
+                    // lives, is killed, waiting up to 3 seconds for each one.
                     foreach (var p in Process.GetProcessesByName(Process.GetCurrentProcess().ProcessName))
-                        if (p.Id != Process.GetCurrentProcess().Id) try { p.Kill(); p.WaitForExit(3000); } catch (Exception ex) { Log.Schrijf("Opruimen mislukt: " + ex.Message); }
+                        if (p.Id != Process.GetCurrentProcess().Id && p.SessionId == Process.GetCurrentProcess().SessionId) try { p.Kill(); p.WaitForExit(3000); } catch (Exception ex) { Log.Schrijf("Opruimen mislukt: " + ex.Message); }
                     // Waits up to 5 seconds for the killed instance to release the mutex.
                     if (!Pak(m, 5000)) { Log.Schrijf("Het andere exemplaar laat niet los."); MessageBox.Show(Taal.T("startMislukt") + "\n\n" + Path.Combine(Map, "log.txt"), "Leerkracht Tools", MessageBoxButton.OK, MessageBoxImage.Error); return; }
                 }

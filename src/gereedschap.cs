@@ -296,7 +296,7 @@ static class Gereedschap
                     // The x factor is also used for y. Rounding w and h separately can make them
                     // differ by a fraction of a pixel.
                     double schaal = (double)w / doos.Width;
-                    var pad = new System.Drawing.Drawing2D.GraphicsPath();
+                    using var pad = new System.Drawing.Drawing2D.GraphicsPath();
                     // Lasso points are in screen pixels. They are shifted to the box corner and
                     // then scaled to the reduced image.
                     pad.AddPolygon(lijn.Select(p => new PointF((float)((p.X - doos.X) * schaal), (float)((p.Y - doos.Y) * schaal))).ToArray());
