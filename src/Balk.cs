@@ -129,8 +129,7 @@ internal sealed class Balk : Window
             Child = rij
         };
 
-        // WS_EX_NOACTIVATE | WS_EX_TOOLWINDOW
-        SourceInitialized += (_, _) => Native.ZetStijl(this, 0x08000080, 0);
+        SourceInitialized += (_, _) => Native.ZetStijl(this, Native.WS_EX_NOACTIVATE | Native.WS_EX_TOOLWINDOW, 0);
         // Placement waits for Loaded so ActualWidth and ActualHeight are measured. Before that
         // they are 0 and centring would be off by half the bar's width.
         Loaded += (_, _) => Plaats();

@@ -19,6 +19,7 @@ using Rectangle = System.Drawing.Rectangle;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using WinForms = System.Windows.Forms;
+using static LeerkrachtTools.Native;
 
 namespace LeerkrachtTools;
 
@@ -42,9 +43,6 @@ static class Gereedschap
     static HwndSource _toetsen;
     static bool _verborgen, _bezig;
     static Window _melding;
-
-    //vensters zonder focus, niet in alt-tab, en klikken gaan erdoorheen
-    internal const int WS_EX_TRANSPARENT = 0x20, WS_EX_TOOLWINDOW = 0x80, WS_EX_NOACTIVATE = 0x08000000;
 
     static readonly List<Laag> Lagen = new();
 
@@ -403,8 +401,6 @@ static class Gereedschap
 
     //-------------------------------------------------------- sneltoetsen
 
-    const int WM_HOTKEY = 0x0312;
-    const uint MOD_ALT = 0x1, MOD_CONTROL = 0x2, MOD_NOREPEAT = 0x4000;
     /// <summary>
     /// This id lies outside the 1 to 9 used in Toetsen, so the two cannot collide. It is registered
     /// with the Escape key and no modifier.
@@ -520,7 +516,7 @@ sealed class Knopje : Window
         };
         //met de vinger op het bord: geen muis, dus geen MouseUp
         TouchUp += (_, _) => { if (!_gesleept) Gereedschap.ZetVerborgen(false); };
-        SourceInitialized += (_, _) => Native.ZetStijl(this, Gereedschap.WS_EX_NOACTIVATE | Gereedschap.WS_EX_TOOLWINDOW, 0);
+        SourceInitialized += (_, _) => Native.ZetStijl(this, WS_EX_NOACTIVATE | WS_EX_TOOLWINDOW, 0);
         // Placed on Loaded, so ActualWidth and ActualHeight are already known.
         Loaded += (_, _) => Plaats();
     }
