@@ -70,8 +70,7 @@ namespace LeerkrachtTools
                 if (Opnemen) Gereedschap.Onthoud(this, new StrokeCollection(e.Added), new StrokeCollection(e.Removed));
             };
 
-            var l = new TextBlock { Foreground = Brushes.White, FontSize = 18, FontWeight = FontWeights.SemiBold };
-            _uitleg.Child = l;
+            _uitleg.Child = new TextBlock { Foreground = Brushes.White, FontSize = 18, FontWeight = FontWeights.SemiBold };
 
             // Children added later draw on top: ink at the bottom, then the selection outline,
             // then the hint. The upper two ignore hits, so the ink still gets the input.
@@ -222,28 +221,27 @@ namespace LeerkrachtTools
             ReleaseMouseCapture();
             var eind = e.GetPosition(this);
             var lasso = Gereedschap.Gekozen == Stuk.Lasso;
-            WPunt[] pixels;
+            WPunt[] vorm;
             if (lasso)
             {
                 // The release point is not added; the lasso closes from the last move point back
                 // to the start.
-                pixels = new List<WPunt>(_punten).ToArray();
+                vorm = _punten.ToArray();
             }
             else
             {
                 var r = new Rect(_start.Value, eind);
-                pixels = new[] { r.TopLeft, r.TopRight, r.BottomRight, r.BottomLeft };
+                vorm = new[] { r.TopLeft, r.TopRight, r.BottomRight, r.BottomLeft };
             }
             // Drag state is cleared before Knip is called.
             _start = null;
             _keuze.Data = null;
             // Falls back to identity (1 DIP = 1 pixel) when the window has no presentation source.
-            var bron = PresentationSource.FromVisual(this)?.CompositionTarget?.TransformToDevice
+            var naar = PresentationSource.FromVisual(this)?.CompositionTarget?.TransformToDevice
                        ?? Matrix.Identity;
-            var naar = bron;
             // DIPs become screen pixels. For example, at 150% scaling (M11 = 1.5) on a monitor at
             // X = 1920, the point (100, 40) becomes (2070, 60).
-            var omgerekend = Array.ConvertAll(pixels, q => new WPunt(
+            var omgerekend = Array.ConvertAll(vorm, q => new WPunt(
                 Pixels.X + q.X * naar.M11,
                 Pixels.Y + q.Y * naar.M22));
             Gereedschap.Knip(omgerekend, lasso);
