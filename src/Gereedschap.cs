@@ -40,7 +40,7 @@ static class Gereedschap
     static Balk _balk;
     static Knopje _knopje;
     static WinForms.NotifyIcon _icoon;
-    static HwndSource _toetsen;
+    static HwndSource _toetsVenster;
     static bool _verborgen, _bezig;
     static Window _melding;
 
@@ -261,8 +261,7 @@ static class Gereedschap
         if (!_verborgen) _balk?.Show();
         if (uitvoer == null) { Meld(Taal.T("nietGelukt")); return; }
 
-        var paneel = new Paneel(uitvoer);
-        paneel.Show();
+        new Paneel(uitvoer).Show();
     }
 
     static string Leg(Rectangle doos, System.Windows.Point[] lijn)
@@ -277,12 +276,12 @@ static class Gereedschap
         double f = Math.Min(1.0, 1200.0 / Math.Max(doos.Width, doos.Height));
 
         //steeds kleiner en grover, tot het plaatje klein genoeg is
-        foreach (var (kwaliteit, drempel) in new (long, double)[] { (86, 1), (75, 1), (70, .8), (65, .65), (60, .5) })
+        foreach (var (kwaliteit, grootte) in new (long, double)[] { (86, 1), (75, 1), (70, .8), (65, .65), (60, .5) })
         {
-            int w = Math.Max(1, (int)Math.Round(doos.Width  * f * drempel));
-            int h = Math.Max(1, (int)Math.Round(doos.Height * f * drempel));
-            using Bitmap bedrukt = new(w, h, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
-            using (var g = Graphics.FromImage(bedrukt))
+            int w = Math.Max(1, (int)Math.Round(doos.Width  * f * grootte));
+            int h = Math.Max(1, (int)Math.Round(doos.Height * f * grootte));
+            using Bitmap verkleind = new(w, h, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
+            using (var g = Graphics.FromImage(verkleind))
             {
                 // JPEG has no transparency, so everything outside the lasso, and any transparent
                 // pixel, becomes white.
@@ -303,7 +302,7 @@ static class Gereedschap
                 g.DrawImage(foto, new Rectangle(0, 0, w, h));
             }
 
-            string url = AlsJpeg(bedrukt, kwaliteit);
+            string url = AlsJpeg(verkleind, kwaliteit);
             if (url.Length <= 150_000) return url;
         }
         return null;
@@ -423,9 +422,9 @@ static class Gereedschap
     static void Sneltoetsen()
     {
         // A window of size zero that is never shown. It only exists to receive WM_HOTKEY.
-        _toetsen = new HwndSource(new HwndSourceParameters("LeerkrachtTools-toetsen")
+        _toetsVenster = new HwndSource(new HwndSourceParameters("LeerkrachtTools-toetsen")
         { Width = 0, Height = 0, WindowStyle = 0 });
-        _toetsen.AddHook((IntPtr _, int msg, IntPtr w, IntPtr _, ref bool afgehandeld) =>
+        _toetsVenster.AddHook((IntPtr _, int msg, IntPtr w, IntPtr _, ref bool afgehandeld) =>
         {
             if (msg != WM_HOTKEY) return IntPtr.Zero;
             // For WM_HOTKEY, wParam holds the id the key was registered with.
@@ -442,17 +441,17 @@ static class Gereedschap
         // MOD_NOREPEAT keeps a held key from firing again and again. A key that another program
         // already owns is only logged.
         foreach (var paar in Toetsen)
-            if (!Native.RegisterHotKey(_toetsen.Handle, paar.Key, paar.Value.mod | MOD_NOREPEAT, paar.Value.key))
+            if (!Native.RegisterHotKey(_toetsVenster.Handle, paar.Key, paar.Value.mod | MOD_NOREPEAT, paar.Value.key))
                 Log.Schrijf($"Sneltoets {(char)paar.Value.key} is al in gebruik");
     }
 
     static void Escape(bool aan)
     {
         // Registers or unregisters only on a real change, so a double registration never happens.
-        if (_toetsen == null || aan == _esc) return;
+        if (_toetsVenster == null || aan == _esc) return;
         _esc = aan;
-        if (aan) Native.RegisterHotKey(_toetsen.Handle, Esc, MOD_NOREPEAT, 0x1B);
-        else Native.UnregisterHotKey(_toetsen.Handle, Esc);
+        if (aan) Native.RegisterHotKey(_toetsVenster.Handle, Esc, MOD_NOREPEAT, 0x1B);
+        else Native.UnregisterHotKey(_toetsVenster.Handle, Esc);
     }
 }
 

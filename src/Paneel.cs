@@ -63,7 +63,7 @@ namespace LeerkrachtTools
 
             var info = await Site.Api("GET", "/api/leerkracht/extensie");
             _lijst.Children.Remove(laden);
-            var data = info == null ? null : info.Data;
+            var data = info?.Data;
             // Only a boxed bool true counts as logged in. A failed request, a missing key or a
             // string "true" all show the login screen.
             bool ingelogd = data != null && data.TryGetValue("ingelogd", out var i) && i is bool b && b;
