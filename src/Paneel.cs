@@ -66,7 +66,7 @@ namespace LeerkrachtTools
             var data = info?.Data;
             // Only a boxed bool true counts as logged in. A failed request, a missing key or a
             // string "true" all show the login screen.
-            bool ingelogd = data != null && data.TryGetValue("ingelogd", out var i) && i is bool b && b;
+            bool ingelogd = info != null && info.Ingelogd;
             if (!ingelogd)
             {
                 _lijst.Children.Add(Zin(Taal.T("nietIngelogd")));

@@ -28,6 +28,9 @@ internal static class Site
         public bool Ok { get; set; }
         public int Status { get; set; }
         public Dictionary<string, object> Data { get; set; }
+
+        /// <summary>Alleen een echte bool true onder "ingelogd" telt; een ontbrekende sleutel of de tekst "true" niet.</summary>
+        public bool Ingelogd => Data != null && Data.TryGetValue("ingelogd", out var i) && i is bool b && b;
     }
 
     /// <summary>De koekjes van de site; Inloggen zet die uit het venster hierin, zodat de API ook ingelogd is.</summary>
@@ -85,7 +88,7 @@ internal static class Site
                 Koekjes.Add(adres, koekje.ToSystemNetCookie());
             var r = await Api("GET", "/api/leerkracht/extensie");
             // Al dicht (een latere navigatie was eerder klaar): niet nog eens.
-            if (!w.IsVisible || r?.Data == null || !(r.Data.TryGetValue("ingelogd", out var i) && i is bool b && b)) return;
+            if (!w.IsVisible || r == null || !r.Ingelogd) return;
             Gereedschap.Meld(Taal.T("ingelogd"));
             w.Close();
             klaar?.Invoke();
